@@ -90,7 +90,7 @@ namespace VELNENEX.PCCheck.Services
                 // below 1 or above 14 gives null. For "i7-8565U" the generation is 8, giving 2017;
                 // for "i5-1135G7" it is 11, giving 2020.
                 int g = IntelGen(m.Groups[1].Value);
-                int[] years = { 0, 2010, 2011, 2012, 2013, 2015, 2015, 2017, 2018, 2019, 2020, 2021, 2022, 2023, 2024 };
+                int[] years = { 0, 2010, 2011, 2012, 2013, 2015, 2015, 2016, 2017, 2018, 2019, 2020, 2021, 2022, 2023 };
                 return g >= 1 && g < years.Length ? years[g] : (int?)null;
             }
             m = Regex.Match(name, @"Ryzen\s+AI\s+(?:Max\+?\s+)?(?:\d\s+)?(?:HX\s+)?(\d)\d{2}\b", RegexOptions.IgnoreCase);
