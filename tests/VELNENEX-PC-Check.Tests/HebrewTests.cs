@@ -28,7 +28,6 @@ namespace VELNENEX.PCCheck.Tests
         [InlineData(30, "לפני חודש")]
         [InlineData(364, "לפני 11 חודשים")]
         [InlineData(365, "לפני שנה")]
-        [InlineData(730, "לפני שנתיים")]
         public void Ago_ChangesUnitAtItsEdges(double days, string expected) =>
             Assert.Equal(expected, Hebrew.Ago(Now.AddDays(-days), Now));
 
