@@ -212,15 +212,15 @@ namespace VELNENEX.PCCheck.Services
             // scores 0.
             int os = p.OsBuild == 0 ? 5 : p.IsWindows11 ? 10 : 0;
 
-            int age2;
+            int installAge;
             if (p.FirstInstall is { } fi)
             {
                 double years = (now - fi).TotalDays / 365.25;
-                age2 = years < 2 ? 10 : years < 4 ? 7 : years < 6 ? 4 : 2;
+                installAge = years < 2 ? 10 : years < 4 ? 7 : years < 6 ? 4 : 2;
             }
-            else age2 = 6;
+            else installAge = 6;
 
-            return Math.Max(0, Math.Min(100, disk + ram + cpu + space + os + age2));
+            return Math.Max(0, Math.Min(100, disk + ram + cpu + space + os + installAge));
         }
 
         /// <summary>
