@@ -91,7 +91,7 @@ namespace VELNENEX.PCCheck.Services
                 // for "i5-1135G7" it is 11, giving 2020.
                 int g = IntelGen(m.Groups[1].Value);
                 int[] years = { 0, 2010, 2011, 2012, 2013, 2015, 2015, 2016, 2017, 2018, 2019, 2020, 2021, 2022, 2023 };
-                return g >= 1 && g < years.Length ? years[g] : (int?)null;
+                return g >= 1 && g < years.Length ? years[g] : null;
             }
             m = Regex.Match(name, @"Ryzen\s+AI\s+(?:Max\+?\s+)?(?:\d\s+)?(?:HX\s+)?(\d)\d{2}\b", RegexOptions.IgnoreCase);
             if (m.Success) return 2021 + int.Parse(m.Groups[1].Value);
