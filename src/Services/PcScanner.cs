@@ -20,7 +20,7 @@ namespace VELNENEX.PCCheck.Services
             var p = new PcInfo { ComputerName = Environment.MachineName };
             Try(() => ReadOs(p));
             Try(() => ReadInstallDates(p));
-            Try(() => { var os = First("SELECT LastBootUpTime FROM Win32_OperatingSystem"); p.LastBoot = WmiDate(os?["LastBootUpTime"]); });
+            Try(() => p.LastBoot = WmiDate(First("SELECT LastBootUpTime FROM Win32_OperatingSystem")?["LastBootUpTime"]));
             // If the logical processor property is missing, the runtime's processor count is used
             // instead; repeated spaces in the name are collapsed.
             Try(() => { var cpu = First("SELECT Name, NumberOfLogicalProcessors FROM Win32_Processor"); p.CpuName = Clean(cpu?["Name"] as string); p.LogicalCores = Convert.ToInt32(cpu?["NumberOfLogicalProcessors"] ?? Environment.ProcessorCount); });
